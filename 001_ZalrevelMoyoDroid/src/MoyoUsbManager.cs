@@ -5,6 +5,7 @@ using System.Text;
 using Android.App;
 using Android.Content;
 using Android.Hardware.Usb;
+using Moyo;
 using Zalrevel.Moyo.Usb;
 
 namespace Zalrevel.Moyo.Droid
@@ -31,7 +32,7 @@ namespace Zalrevel.Moyo.Droid
             Application.Context.RegisterReceiver(receiver, filter);
         }
         
-        public string ExecuteCommand(AttachedUsbDevice device, int commandId, string parameters)
+        public string ExecuteCommand(AttachedUsbDevice device, int commandId, string parameter = null)
         {
             var usbDevice = UsbDefinitions.GetUsbDevice(device, _usbManager);
             UsbDeviceConnection connection = null;
@@ -82,9 +83,9 @@ namespace Zalrevel.Moyo.Droid
                 connection.BulkTransfer(epBulkOut, lineFeed, lineFeed.Length, 0);
                 ReadInputLines(connection, epBulkIn);
 
-                var parametersWithSpace = String.IsNullOrWhiteSpace(parameters)
+                var parametersWithSpace = String.IsNullOrWhiteSpace(parameter)
                     ? ""
-                    : " " + parameters;
+                    : " " + parameter;
                 var commandString = String.Format("cfg -c{0:000}{1}\r", commandId, parametersWithSpace);
                 var commandBuffer = System.Text.Encoding.ASCII.GetBytes(commandString);
                 

@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Content;
+using Moyo;
 using Zalrevel.Moyo.Usb;
 using Xamarin.Forms;
 

@@ -16,8 +16,8 @@ namespace Zalrevel.Moyo.Usb
         /// </summary>
         /// <param name="device">The attached Moyo device to send the command.</param>
         /// <param name="commandId">The CommandId (0x01-0xFF)</param>
-        /// <param name="parameters">The parameters can be empty.</param>
-        string ExecuteCommand(AttachedUsbDevice device, int commandId, string parameters);
+        /// <param name="parameter">The parameter can be empty.</param>
+        string ExecuteCommand(AttachedUsbDevice device, int commandId, string parameter = null);
 
         /// <summary>
         /// After calling this method, you must wait for UsbPermissionResult Result.

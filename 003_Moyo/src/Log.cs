@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.AppCenter.Analytics;
 
-namespace Zalrevel.Moyo.Droid
+namespace Moyo
 {
     public class Log
     {
