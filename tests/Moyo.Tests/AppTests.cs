@@ -62,6 +62,53 @@ namespace Moyo.Tests
         }
 
         [Fact]
+        public void AllowedMoyo_GetsItsClockSetAndSavesANewVolume()
+        {
+            var viewModel = Start();
+            var monitor = new MoyoMonitor(true, "1234567", 3, TimeSpan.FromHours(-2));
+            Usb.Plug(monitor);
+            Assert.True(viewModel.IsSettingTime);
+
+            Usb.AnswerPermission(true);
+            WaitFor(() => viewModel.IsAdjustingVolume);
+
+            Assert.True(Math.Abs((monitor.Clock - DateTime.Now).TotalMinutes) < 1);
+            Assert.Contains("Moyo 1234567", viewModel.TimeAdjustedMessage);
+            Assert.Equal("Existing doppler volume: 3", viewModel.ExistingDopplerVolumeLabel);
+            Assert.False(viewModel.DopplerValueChanged);
+
+            Tap(viewModel.IncreaseDoppleVolumeCommand);
+            Tap(viewModel.SaveDopplerVolumeCommand);
+            WaitFor(() => viewModel.IsWaitingForUsbDeviceDetach);
+            Assert.Equal(4, monitor.DopplerVolume);
+            Assert.Equal(1, monitor.DopplerGain);
+
+            Usb.Unplug(monitor);
+            Assert.True(viewModel.IsWaitingForUsbDevice);
+            Assert.Equal("", viewModel.SerialNumber);
+        }
+
+        [Fact]
+        public void VolumeAboveFour_ShowsTwoAndStepsStayWithinOneToFour()
+        {
+            var monitor = new MoyoMonitor(true, "7654321", 7, TimeSpan.Zero);
+            Usb.Plug(monitor);
+            var viewModel = Start();
+            Usb.AnswerPermission(true);
+            WaitFor(() => viewModel.IsAdjustingVolume);
+            Looper.MainLooper.Run(() => { });
+
+            Assert.Equal(2, viewModel.DopplerVolumeInt);
+            Assert.True(viewModel.DopplerValueChanged);
+            for (var i = 0; i < 3; i++)
+                Tap(viewModel.DecreaseDoppleVolumeCommand);
+            Assert.Equal(1, viewModel.DopplerVolumeInt);
+            for (var i = 0; i < 5; i++)
+                Tap(viewModel.IncreaseDoppleVolumeCommand);
+            Assert.Equal(4, viewModel.DopplerVolumeInt);
+        }
+
+        [Fact]
         public void DeniedMoyo_ShowsNoAccessAndCommandsFail()
         {
             var monitor = new MoyoMonitor(true, "1234567", 3, TimeSpan.Zero);
@@ -75,6 +122,17 @@ namespace Moyo.Tests
             var commands = new MoyoCommandManager(UsbDefinitions.GetAttachedUsbDevice(monitor));
             Assert.Equal("No access", Assert.Throws<Exception>(() => commands.GetSerialNumber()).Message);
             Assert.StartsWith("Invalid doppler volume 5", Assert.Throws<Exception>(() => commands.SetDopplerVolume(5)).Message);
+        }
+
+        [Fact]
+        public void MassStorageMoyo_WarnsOfTheWrongModeWithoutAskingPermission()
+        {
+            var viewModel = Start();
+            Usb.Plug(new MoyoMonitor(false, null, 0, TimeSpan.Zero));
+
+            Assert.True(viewModel.IsWrongMode);
+            Assert.True(viewModel.IsWaitingForUsbDeviceDetach);
+            Assert.Null(Usb.PermissionDialog);
         }
 
         [Fact]
