@@ -33,8 +33,6 @@ namespace Xamarin.Forms
         {
             public bool IsInvokeRequired => Looper.MyLooper() != Looper.MainLooper;
 
-            public string RuntimePlatform => Device.Android;
-
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
             public void BeginInvokeOnMainThread(Action action)
@@ -62,6 +60,8 @@ namespace Xamarin.Forms
                 }
             }
 
+            // Not used by the app on these machines.
+            public string RuntimePlatform => throw new NotSupportedException();
             public Ticker CreateTicker() => throw new NotSupportedException();
             public string GetHash(string input) => throw new NotSupportedException();
             public string GetMD5Hash(string input) => throw new NotSupportedException();
