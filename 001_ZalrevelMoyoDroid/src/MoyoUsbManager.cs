@@ -120,7 +120,7 @@ namespace Zalrevel.Moyo.Droid
             }
 
             Log.Debug("finished reading from comm port");
-            return inputStrings;
+            return String.Concat(inputStrings).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         public List<AttachedUsbDevice> GetDevices()

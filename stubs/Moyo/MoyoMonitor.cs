@@ -1,11 +1,13 @@
 // Stand-in for the Moyo fetal heart rate monitor (a device) on the tablet's USB bus. In config mode
 // (vendor 0x0483, product 0x5740) its configuration shell takes `cfg -cNNN params` lines through
 // the bulk OUT endpoint and answers each from its own state (serial number, doppler volume, gain,
-// clock) with one reply line, a packet of its own on the bulk IN endpoint. In mass storage mode
+// clock) with one reply line, sent on the bulk IN endpoint in packets of at most the endpoints'
+// packet size (64 bytes unless a test picks a smaller valid size). In mass storage mode
 // (product 0x5720) it has no shell.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.Hardware.Usb;
@@ -20,13 +22,15 @@ namespace Stubs
 
         private readonly Queue<byte[]> _packets = new Queue<byte[]>();
         private readonly StringBuilder _line = new StringBuilder();
+        private readonly int _maxPacketSize;
         private TimeSpan _clockOffset;
 
-        public MoyoMonitor(bool configMode, string serialNumber, int dopplerVolume, TimeSpan clockOffset)
+        public MoyoMonitor(bool configMode, string serialNumber, int dopplerVolume, TimeSpan clockOffset, int maxPacketSize = 64)
             : base(VendorIdMoyo, configMode ? ConfigModeProductId : MassStorageModeProductId, serialNumber,
-                new UsbInterface(new UsbEndpoint(UsbAddressing.Out, UsbAddressing.XferBulk, 64),
-                    new UsbEndpoint(UsbAddressing.In, UsbAddressing.XferBulk, 64)))
+                new UsbInterface(new UsbEndpoint(UsbAddressing.Out, UsbAddressing.XferBulk, maxPacketSize),
+                    new UsbEndpoint(UsbAddressing.In, UsbAddressing.XferBulk, maxPacketSize)))
         {
+            _maxPacketSize = maxPacketSize;
             DopplerVolume = dopplerVolume;
             _clockOffset = clockOffset;
         }
@@ -49,7 +53,11 @@ namespace Stubs
                         continue;
                     }
                     if (_line.Length > 0)
-                        _packets.Enqueue(Encoding.ASCII.GetBytes(Execute(_line.ToString()) + "\r\n"));
+                    {
+                        var reply = Encoding.ASCII.GetBytes(Execute(_line.ToString()) + "\r\n");
+                        for (var i = 0; i < reply.Length; i += _maxPacketSize)
+                            _packets.Enqueue(reply.Skip(i).Take(_maxPacketSize).ToArray());
+                    }
                     _line.Clear();
                 }
             }

@@ -89,6 +89,19 @@ namespace Moyo.Tests
         }
 
         [Fact]
+        public void MoyoWithSmallPackets_ReadsEachReplyWhole()
+        {
+            var monitor = new MoyoMonitor(true, "1234567", 3, TimeSpan.Zero, maxPacketSize: 8);
+            Usb.Plug(monitor);
+            var viewModel = Start();
+            Usb.AnswerPermission(true);
+            WaitFor(() => viewModel.IsAdjustingVolume);
+
+            Assert.Equal("1234567", viewModel.SerialNumber);
+            Assert.Equal("Existing doppler volume: 3", viewModel.ExistingDopplerVolumeLabel);
+        }
+
+        [Fact]
         public void VolumeAboveFour_ShowsTwoAndStepsStayWithinOneToFour()
         {
             var monitor = new MoyoMonitor(true, "7654321", 7, TimeSpan.Zero);
