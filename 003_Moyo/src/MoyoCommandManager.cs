@@ -32,8 +32,8 @@ namespace Moyo
 			DateTime now = DateTime.Now;
 			// Time is sent before date, both taken from one DateTime.Now read so the pair cannot
 			// straddle midnight; the returned value is the time that was written.
-			_moyoUsbManager.ExecuteCommand(_attachedUsbDevice, commandId: SetTimeCommandId, parameter: now.ToString("HH mm ss"));
-			_moyoUsbManager.ExecuteCommand(_attachedUsbDevice, commandId: SetDateCommandId, parameter: now.ToString("dd MM yyyy"));
+			_moyoUsbManager.ExecuteCommand(_attachedUsbDevice, commandId: SetTimeCommandId, parameter: now.ToString("HH mm ss", System.Globalization.CultureInfo.InvariantCulture));
+			_moyoUsbManager.ExecuteCommand(_attachedUsbDevice, commandId: SetDateCommandId, parameter: now.ToString("dd MM yyyy", System.Globalization.CultureInfo.InvariantCulture));
 			return now;
 		}
 
@@ -55,7 +55,7 @@ namespace Moyo
 							   rawTimeResult.Substring(startIndex: 5, length: 5);
 			return DateTime.ParseExact(s: timeInString,
 									   format: "dd.MM.yyyy HH:mm",
-									   provider: System.Globalization.CultureInfo.CurrentCulture);
+									   provider: System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public void SetDopplerVolume(int volume)

@@ -1,5 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Content;
 using Android.Hardware.Usb;
@@ -86,6 +89,33 @@ namespace Moyo.Tests
             Usb.Unplug(monitor);
             Assert.True(viewModel.IsWaitingForUsbDevice);
             Assert.Equal("", viewModel.SerialNumber);
+        }
+
+        [Fact]
+        public void ThaiCalendarPhone_ReadsAndSetsTheMoyoClockInGregorianYears()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            var output = Console.Out;
+            var analytics = new StringWriter();
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+            Console.SetOut(analytics);
+            try
+            {
+                var monitor = new MoyoMonitor(true, "1234567", 3, TimeSpan.FromHours(-2));
+                Usb.Plug(monitor);
+                var viewModel = Start();
+                Usb.AnswerPermission(true);
+                WaitFor(() => viewModel.IsAdjustingVolume);
+
+                Assert.True(Math.Abs((monitor.Clock - DateTime.Now).TotalMinutes) < 1);
+                var drift = Regex.Match(analytics.ToString(), @"DriftSeconds=(-?\d+)").Groups[1].Value;
+                Assert.InRange(int.Parse(drift, CultureInfo.InvariantCulture), 7200, 7260);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+                Console.SetOut(output);
+            }
         }
 
         [Fact]

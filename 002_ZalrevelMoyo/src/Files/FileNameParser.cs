@@ -13,7 +13,7 @@ namespace Zalrevel.Moyo.Files
 
         public static string GetFileNameFromDateTime(DateTime episodeStart)
         {
-            return episodeStart.ToString(DateTimeFormat);
+            return episodeStart.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
         }
 
         public static DateTime GetDateTimeFromFolderName(string folderName)
@@ -27,7 +27,7 @@ namespace Zalrevel.Moyo.Files
         public static DateTime GetLocalDateFromTimeStamp(string timeStamp)
         {
             // Throws FormatException unless exactly 14 digits remain.
-            return DateTime.ParseExact(timeStamp, DateTimeFormat, CultureInfo.CurrentCulture);
+            return DateTime.ParseExact(timeStamp, DateTimeFormat, CultureInfo.InvariantCulture);
         }
 
         public static FileType GetFileType(string moyoFileName)

@@ -21,9 +21,9 @@ namespace Zalrevel.Moyo.Parsers
                 var firmwareVersion = Version.Parse(headerStr.Substring(24, 12).Trim());
                 var fileTypeInt = int.Parse(headerStr.Substring(40, 2));
                 var fileType = (FileType)fileTypeInt;
-                // Parsing uses the current culture with a fixed numeric format.
+                // Parsing uses the invariant culture, so the year is Gregorian on any phone.
                 var dateTime = DateTime.ParseExact(headerStr.Substring(46, 14),
-                    "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
+                    "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                 // The serial number takes 13 characters and is trimmed of padding.
                 var serialNumber = headerStr.Substring(8, 13).Trim();
 
