@@ -1,7 +1,3 @@
-using AsyncAwaitBestPractices;
-using Zalrevel.Moyo.Usb;
-using Xamarin.Forms;
-
 namespace Moyo
 {
 	/// <summary>
