@@ -166,9 +166,9 @@ namespace Moyo
 
         public int DopplerVolumeInt => (int)DopplerVolume;
 
-        public double DopplerVolumeMin => 1;
+        public double DopplerVolumeMin => MoyoCommandManager.MinimumDopplerVolume;
 
-        public double DopplerVolumeMax => 4;
+        public double DopplerVolumeMax => MoyoCommandManager.MaximumDopplerVolume;
 
         /// <summary>
         /// Until the device is read, _oldDopplerVolume is 0, so the initial volume of 2 counts as
