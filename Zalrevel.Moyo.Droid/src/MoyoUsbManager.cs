@@ -35,7 +35,6 @@ namespace Zalrevel.Moyo.Droid
         public string ExecuteCommand(AttachedUsbDevice device, int commandId, string parameter = null)
         {
             var usbDevice = UsbDefinitions.GetUsbDevice(device, _usbManager);
-            UsbDeviceConnection connection = null;
 
             if (!_usbManager.HasPermission(usbDevice))
             {
@@ -45,7 +44,7 @@ namespace Zalrevel.Moyo.Droid
             UsbEndpoint epBulkOut = null;
             UsbEndpoint epBulkIn = null;
             UsbInterface intf = null;
-            using (connection = _usbManager.OpenDevice(usbDevice))
+            using (var connection = _usbManager.OpenDevice(usbDevice))
             {
                 var intfCount = usbDevice.InterfaceCount;
                 for (int i = 0; i < intfCount; i++)
