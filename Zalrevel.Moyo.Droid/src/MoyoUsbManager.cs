@@ -49,22 +49,22 @@ namespace Zalrevel.Moyo.Droid
                 var intfCount = usbDevice.InterfaceCount;
                 for (int i = 0; i < intfCount; i++)
                 {
-                    var inft = usbDevice.GetInterface(i);
-                    for (int j = 0; j < inft.EndpointCount; j++)
+                    var usbInterface = usbDevice.GetInterface(i);
+                    for (int j = 0; j < usbInterface.EndpointCount; j++)
                     {
-                        var ep = inft.GetEndpoint(j);
+                        var ep = usbInterface.GetEndpoint(j);
                         if (ep.Type != UsbAddressing.XferBulk)
                             continue;
                         if (ep.Direction == UsbAddressing.In)
                         {
                             epBulkIn = ep;
-                            connection.ClaimInterface(inft, true);
+                            connection.ClaimInterface(usbInterface, true);
                         }
                         else if (ep.Direction == UsbAddressing.Out)
                         {
                             epBulkOut = ep;
-                            intf = inft;
-                            connection.ClaimInterface(inft, true);
+                            intf = usbInterface;
+                            connection.ClaimInterface(usbInterface, true);
                         }
                     }
                 }
