@@ -68,11 +68,11 @@ namespace Zalrevel.Moyo.Domain
         /// </summary>
         public byte PowerOnBatteryState { get; internal set; }
 
+        public byte PowerOffBatteryState { get; internal set; }
+
         /// <summary>
         /// These sums are single bytes, so a count above 255 wraps around.
         /// </summary>
-        public byte PowerOffBatteryState { get; internal set; }
-
         public byte SumLowBatteryAlarm { get; internal set; }
 
         public byte SumLostSignalAlarm { get; internal set; }
